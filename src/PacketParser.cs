@@ -73,7 +73,7 @@ namespace Elnolor.Sytera
 			int src = packet.Size;
 			int dst = 0;
 
-			while (src <= m_Fill) {
+			while (src < m_Fill) {
 				m_Buffer[dst] = m_Buffer[src];
 				src++;
 				dst++;
@@ -90,9 +90,8 @@ namespace Elnolor.Sytera
 
 		public void Feed(byte[] data, int size)
 		{
-			// Checks the whole source array length, not size, so a 512-byte read buffer allows at
-			// most 3584 bytes held here.
-			if (data.Length + m_Fill > BUFFER_SIZE)
+			// Checks only the size bytes that are added, not the whole source array.
+			if (size + m_Fill > BUFFER_SIZE)
 				throw new OverflowException();
 
 			for (int idx = 0; idx < size; idx++)
@@ -103,7 +102,7 @@ namespace Elnolor.Sytera
 
 		/// <summary>
 		/// Returns at most one packet per call and null when more bytes are needed. A failed
-		/// checksum realigns to the next STX.
+		/// checksum realigns to the next STX and goes on with the bytes that are left.
 		/// </summary>
 		public Packet Next()
 		{
@@ -114,8 +113,8 @@ namespace Elnolor.Sytera
 			}
 
 			if (m_Fill >= RequiredFill && ValidHeaderWaiting()) {
-				// RequiredFill stays at the full packet length until that packet is extracted, so
-				// partial packets wait for more bytes.
+				// RequiredFill stays at the full packet length until that packet is extracted or
+				// dropped, so partial packets wait for more bytes.
 				RequiredFill = 6 + (m_Buffer[3] & 0x0F);
 				
 				if (m_Fill >= RequiredFill) {
@@ -125,6 +124,8 @@ namespace Elnolor.Sytera
 						RequiredFill = 4;
 					} else {
 						RealignBuffer();
+						RequiredFill = 4;
+						return Next();
 					}
 				}
 			}

@@ -69,12 +69,45 @@ namespace Elnolor.Sytera.Tests
 		}
 
 		[Fact]
-		public void FeedThrowsPastBufferSize()
+		public void ValidPacketBehindACorruptOneComesOutOfTheSameCall()
+		{
+			byte[] corrupt = Wire(MakePacket(1, PacketPriority.High, false, 1, 2, 3, 4, 5, 6, 7, 8));
+			corrupt[12] ^= 0x01;
+			Packet valid = MakePacket(2, PacketPriority.Low, true);
+			byte[] wire = corrupt.Concat(Wire(valid)).ToArray();
+			PacketParser parser = new PacketParser();
+
+			parser.Feed(wire, wire.Length);
+
+			AssertSame(valid, parser.Next());
+			Assert.Null(parser.Next());
+		}
+
+		[Fact]
+		public void FeedIsJudgedBySize()
 		{
 			PacketParser parser = new PacketParser();
-			parser.Feed(new byte[PacketParser.BUFFER_SIZE], PacketParser.BUFFER_SIZE);
+			byte[] wire = Wire(MakePacket(3, PacketPriority.High, false, 1, 2, 3));
+			parser.Feed(wire, wire.Length);
 
-			Assert.Throws<OverflowException>(() => parser.Feed(new byte[1], 1));
+			parser.Feed(new byte[PacketParser.BUFFER_SIZE], 0);
+			parser.Feed(new byte[PacketParser.BUFFER_SIZE], PacketParser.BUFFER_SIZE - wire.Length);
+			Assert.Throws<OverflowException>(() => parser.Feed(wire, 1));
+		}
+
+		[Fact]
+		public void AFullBufferOfPacketsAllComesOut()
+		{
+			Packet packet = MakePacket(4, PacketPriority.Low, false, 1, 2);
+			int count = PacketParser.BUFFER_SIZE / packet.Size;
+			byte[] wire = Wire(Enumerable.Repeat(packet, count).ToArray());
+			PacketParser parser = new PacketParser();
+
+			parser.Feed(wire, wire.Length);
+
+			for (int idx = 0; idx < count; idx++)
+				AssertSame(packet, parser.Next());
+			Assert.Null(parser.Next());
 		}
 	}
 }
