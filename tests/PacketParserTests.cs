@@ -46,12 +46,9 @@ namespace Elnolor.Sytera.Tests
 			}
 
 			Assert.Equal(sent.Length, received.Count);
-			for (int idx = 0; idx < sent.Length; idx++) {
-				Assert.Equal(sent[idx].Address, received[idx].Address);
-				Assert.Equal(sent[idx].Priority, received[idx].Priority);
-				Assert.Equal(sent[idx].Rtr, received[idx].Rtr);
+			// The same wire bytes: the same address, priority, RTR and data.
+			for (int idx = 0; idx < sent.Length; idx++)
 				AssertSame(sent[idx], received[idx]);
-			}
 			Assert.Null(parser.Next());
 		}
 
