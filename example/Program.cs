@@ -1,6 +1,5 @@
 using System;
 using System.Threading;
-using Elnolor.Sytera;
 
 namespace Elnolor.Sytera.Example
 {

@@ -15,7 +15,7 @@ namespace Elnolor.Sytera.Tests
 			return packet;
 		}
 
-		private static byte[] Wire(params Packet[] packets)
+		internal static byte[] Wire(params Packet[] packets)
 		{
 			return packets.SelectMany(packet => packet.Pack().Take(packet.Size).ToArray()).ToArray();
 		}
@@ -53,25 +53,12 @@ namespace Elnolor.Sytera.Tests
 		}
 
 		[Fact]
-		public void GarbageBeforeAnStxIsSkipped()
-		{
-			Packet packet = MakePacket(9, PacketPriority.Low, false, 0xAA);
-			byte[] wire = new byte[] { 0x00, 0xFF, 0x33, 0x04, 0x12 }.Concat(Wire(packet)).ToArray();
-			PacketParser parser = new PacketParser();
-
-			parser.Feed(wire, wire.Length);
-
-			AssertSame(packet, parser.Next());
-			Assert.Null(parser.Next());
-		}
-
-		[Fact]
-		public void ValidPacketBehindACorruptOneComesOutOfTheSameCall()
+		public void GarbageAndACorruptPacketBeforeAValidOneAreSkippedInTheSameCall()
 		{
 			byte[] corrupt = Wire(MakePacket(1, PacketPriority.High, false, 1, 2, 3, 4, 5, 6, 7, 8));
 			corrupt[12] ^= 0x01;
 			Packet valid = MakePacket(2, PacketPriority.Low, true);
-			byte[] wire = corrupt.Concat(Wire(valid)).ToArray();
+			byte[] wire = new byte[] { 0x00, 0xFF, 0x33, 0x04, 0x12 }.Concat(corrupt).Concat(Wire(valid)).ToArray();
 			PacketParser parser = new PacketParser();
 
 			parser.Feed(wire, wire.Length);

@@ -1,25 +1,19 @@
 using System;
-using System.Linq;
 using Xunit;
 
 namespace Elnolor.Sytera.Tests
 {
 	public class PacketTests
 	{
-		private static byte[] Wire(Packet packet)
-		{
-			return packet.Pack().Take(packet.Size).ToArray();
-		}
-
 		[Fact]
 		public void PackGivesTheWireBytes()
 		{
 			Packet packet = new Packet(5, PacketPriority.Low, 2);
 			packet.Command = 7;
 			packet[1] = 0x33;
-			Assert.Equal(new byte[] { 0x0F, 0xFB, 0x05, 0x02, 0x07, 0x33, 0xB5, 0x04 }, Wire(packet));
+			Assert.Equal(new byte[] { 0x0F, 0xFB, 0x05, 0x02, 0x07, 0x33, 0xB5, 0x04 }, PacketParserTests.Wire(packet));
 
-			Assert.Equal(new byte[] { 0x0F, 0xF8, 0xC8, 0x40, 0xF1, 0x04 }, Wire(new Packet(200, PacketPriority.High, 0, true)));
+			Assert.Equal(new byte[] { 0x0F, 0xF8, 0xC8, 0x40, 0xF1, 0x04 }, PacketParserTests.Wire(new Packet(200, PacketPriority.High, 0, true)));
 		}
 
 		[Fact]
