@@ -51,6 +51,7 @@ namespace Elnolor.Sytera
 		protected override void Dispose(bool disposing)
 		{
 			if (disposing) {
+				Close();
 				if (components != null) {
 					components.Dispose();
 				}

@@ -79,5 +79,12 @@ namespace Elnolor.Sytera.Tests
 			m_Bus.Close();
 			Assert.False(m_Bus.IsOpen);
 		}
+
+		[Fact]
+		public void DisposeClosesThePort()
+		{
+			m_Bus.Dispose();
+			Assert.False(m_Bus.IsOpen);
+		}
 	}
 }
