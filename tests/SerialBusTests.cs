@@ -29,7 +29,6 @@ namespace Elnolor.Sytera.Tests
 
 		public void Dispose()
 		{
-			m_Bus.Close();
 			m_Bus.Dispose();
 		}
 
