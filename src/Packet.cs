@@ -58,7 +58,7 @@ namespace Elnolor.Sytera
 
 		public int Address
 		{
-			get { return (int)rawPacket[2]; }
+			get { return rawPacket[2]; }
 			set
 			{
 				if (value < 0 || value > 0xFF)

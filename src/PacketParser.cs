@@ -62,9 +62,9 @@ namespace Elnolor.Sytera
 			Packet packet = new Packet();
 
 			packet.Priority = m_Buffer[1] == 0xF8 ? PacketPriority.High : PacketPriority.Low;
-			packet.Address = (int)m_Buffer[2];
+			packet.Address = m_Buffer[2];
 			packet.Rtr = (m_Buffer[3] & 0x40) == 0x40;
-			packet.DataSize = (int)m_Buffer[3] & 0x0F;
+			packet.DataSize = m_Buffer[3] & 0x0F;
 
 			for (int idx = 0; idx < packet.DataSize; idx++)
 				packet[idx] = m_Buffer[4 + idx];
