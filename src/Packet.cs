@@ -91,8 +91,8 @@ namespace Elnolor.Sytera
 		/// </summary>
 		public PacketPriority Priority               // 1
 		{
-			get { return rawPacket[1] == 0xF8 ? PacketPriority.High : PacketPriority.Low; }
-			set { rawPacket[1] = (byte)(value == PacketPriority.High ? 0xF8 : 0xFB); }
+			get { return rawPacket[1] == (byte)PacketPriority.High ? PacketPriority.High : PacketPriority.Low; }
+			set { rawPacket[1] = (byte)(value == PacketPriority.High ? PacketPriority.High : PacketPriority.Low); }
 		}
 
 		public bool Rtr

@@ -45,7 +45,7 @@ namespace Elnolor.Sytera
 		{
 			// Needs at least 4 bytes. It checks STX, a known priority byte, and a data size of at
 			// most 8.
-			return m_Buffer[0] == Packet.STX && (m_Buffer[3] & 0x0f) <= 8 && (m_Buffer[1] == 0xFB || m_Buffer[1] == 0xF8);
+			return m_Buffer[0] == Packet.STX && (m_Buffer[3] & 0x0f) <= 8 && (m_Buffer[1] == (byte)PacketPriority.Low || m_Buffer[1] == (byte)PacketPriority.High);
 		}
 
 		private bool ValidBodyWaiting()
@@ -61,7 +61,7 @@ namespace Elnolor.Sytera
 		{
 			Packet packet = new Packet();
 
-			packet.Priority = m_Buffer[1] == 0xF8 ? PacketPriority.High : PacketPriority.Low;
+			packet.Priority = m_Buffer[1] == (byte)PacketPriority.High ? PacketPriority.High : PacketPriority.Low;
 			packet.Address = m_Buffer[2];
 			packet.Rtr = (m_Buffer[3] & 0x40) == 0x40;
 			packet.DataSize = m_Buffer[3] & 0x0F;
